@@ -1,0 +1,5 @@
+<html>
+<body>
+<a href="http://www.evteno.example/" target="_blank">EvteNo.example</a>
+</body>
+</html>
