@@ -1,10 +1,13 @@
 namespace LinkDust.Tests
 {
  using System;
+ using System.Collections;
  using System.Diagnostics;
  using System.IO;
  using System.Net;
  using System.Reflection;
+ using System.Text;
+ using System.Text.RegularExpressions;
  using System.Threading;
  using System.Windows.Forms;
  using Xunit;
@@ -69,6 +72,32 @@ namespace LinkDust.Tests
     Thread.Sleep(100);
    }
    return done();
+  }
+
+  /// <summary>
+  /// Runs the job as the 开始查询 button does and gives the cells of every row of the report it wrote.
+  /// </summary>
+  static string[] RunJob(Form1 f,string site,string engine)
+  {
+   f.Show();
+   ((TextBox)Get(f,"tbUrl")).Text = site;
+   ((Button)Get(f,"btnStart")).PerformClick();
+   Assert.True(WaitFor(delegate { return !((Thread)Get(f,"tBacklink")).IsAlive; }));
+   f.Close();
+   string[] reports = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(),"report"),"* - "+site+" - "+engine+".html");
+   Array.Sort(reports);
+   string report = File.ReadAllText(reports[reports.Length-1],Encoding.GetEncoding("gb2312"));
+   ArrayList rows = new ArrayList();
+   foreach(Match row in Regex.Matches(report,"<tr>(.*?)</tr>"))
+   {
+    ArrayList cells = new ArrayList();
+    foreach(Match cell in Regex.Matches(row.Groups[1].Value,"<td[^>]*>(.*?)</td>"))
+    {
+     cells.Add(Regex.Replace(cell.Groups[1].Value,"<[^>]*>",""));
+    }
+    rows.Add(string.Join("|",(string[])cells.ToArray(typeof(string))));
+   }
+   return (string[])rows.ToArray(typeof(string));
   }
 
   /// <summary>
@@ -140,6 +169,56 @@ namespace LinkDust.Tests
    Assert.Contains("查询的反向链接网址!",Message(f));
    Assert.True(((Button)Get(f,"btnStart")).Enabled);
    f.Close();
+  }
+
+  [Fact]
+  public void ListModeReportsEachLinkToTheSite()
+  {
+   Form1 f = new Form1();
+   ((TextBox)Get(f,"tbKeywords")).Text = "工具";
+   ((RadioButton)Get(f,"rbUser")).Checked = true;
+   ((TextBox)Get(f,"tbUserUrls")).Text = "blog.example\r\nhttp://news.example/\r\nhttp://down.example/\r\nhttp://other.example/";
+   string[] rows = RunJob(f,"mysite.example","用户输入地址");
+   Assert.Contains("http://blog.example|正常|小明的博客|3|http://mysite.example|我的网站 mysite|页面顶部|3",rows);
+   Assert.Contains("http://blog.example|正常|小明的博客|3|http://mysite.example/about.html|[[图片]]|页面尾部|3",rows);
+   Assert.Contains("http://news.example/|正常|每日新闻|1|http://mysite.example/tools.html|好用的网站工具|页面中部|2",rows);
+   Assert.Contains("http://down.example/|失败||0||||0",rows);
+   Assert.DoesNotContain(rows,delegate(string r) { return r.StartsWith("http://other.example/"); });
+   Assert.Contains("blog.example|2",rows);
+   Assert.Contains("好用的网站工具|工具|1",rows);
+   Assert.Contains("我的网站 mysite||1",rows);
+  }
+
+  [Fact]
+  public void GetHtmlTextReadsEachPageInItsDeclaredCharset()
+  {
+   Form1 f = new Form1();
+   string source = "";
+   Assert.True(f.GetHtmlText("http://news.example/",ref source));
+   Assert.Contains("每日新闻",source);
+   Assert.True(f.GetHtmlText("http://blog.example/",ref source));
+   Assert.Contains("小明的博客",source);
+   Assert.False(f.GetHtmlText("http://www.evteno.example/get_ads.php",ref source));
+   Assert.False(f.GetHtmlText("http://down.example/",ref source));
+  }
+
+  [Fact]
+  public void GetStringInTwoKeywordTakesTheTextBetweenTheMarkers()
+  {
+   Form1 f = new Form1();
+   string output = "";
+   int end = 0;
+   Assert.True(f.GetStringInTwoKeyword("<b>one</b> <b>two</b>",ref output,"<b>","</b>",5,ref end));
+   Assert.Equal("two",output);
+   Assert.Equal(17,end);
+   Assert.True(f.GetStringInTwoKeyword("<b>one</b>",ref output,"<b>","</b>",0));
+   Assert.Equal("one",output);
+   Assert.False(f.GetStringInTwoKeyword("<b>one</b>",ref output,"<i>","</b>",0,ref end));
+   Assert.False(f.GetStringInTwoKeyword("<b>one</b>",ref output,"<i>","</b>",0));
+   Assert.False(f.GetStringInTwoKeyword("<b>one",ref output,"<b>","</b>",0,ref end));
+   Assert.False(f.GetStringInTwoKeyword("<b>one",ref output,"<b>","</b>",0));
+   Assert.False(f.GetStringInTwoKeyword("",ref output,"<b>","</b>",0));
+   Assert.Equal("one",output);
   }
  }
 }
