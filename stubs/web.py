@@ -1,8 +1,8 @@
 # Stand-in for the web that LinkDust reads, run as its HTTP proxy: python3 stubs/web.py PORT
 # It serves the corpus pages under stubs/pages/HOST/ (index.html for "/"), the advert server's page among
 # them (www.evteno.example/get_ads.php), and computes from that corpus the page-rank service that
-# stubs/PageRank.cs asks (pagerank.example).
-import http.server, os, re, sys, urllib.parse
+# stubs/PageRank.cs asks (pagerank.example) and the two closed Yahoo backlink services.
+import html, http.server, os, re, sys, urllib.parse
 
 PAGES = os.path.join(os.path.dirname(os.path.abspath(__file__)), "pages")
 
@@ -25,6 +25,32 @@ def linking(address):
     return ["http://" + h + p for h, p, links in corpus() if h != host and any(address in l for l in links)]
 
 
+def target(query):
+    """The address asked for in p, without http:// and a trailing /."""
+    p = query.get("p", [""])[0]
+    return re.sub(r"^http://", "", p).rstrip("/")
+
+
+def yahoo_cn(query):
+    found = linking(target(query))
+    if not found:
+        return "<html><body><p>没有搜索到结果</p></body></html>"
+    b = int(query.get("b", ["1"])[0])
+    items = "".join('<li>%d. <a href="%s">%s</a></li>' % (b + i, u, u) for i, u in enumerate(found[b - 1:b + 49]))
+    return ('<html><body><p>链向该地址的网页： 共 <strong>%d</strong> 条</p><ul id="siteList">%s</ul></body></html>'
+            % (len(found), items))
+
+
+def yahoo_com(query):
+    found = linking(target(query))
+    if not found:
+        return "<html><body><p>URL not found</p></body></html>"
+    b = int(query.get("b", ["1"])[0])
+    items = "".join('<li><a class="yschttl" href="%s">%s</a></li>' % (html.escape(u), html.escape(u))
+                    for u in found[b - 1:b + 99])
+    return "<html><body><strong>Inlinks (%d)</strong><ol>%s</ol></body></html>" % (len(found), items)
+
+
 def page_rank(query):
     """The number of corpus pages on other hosts that link to the page's host, at most 10."""
     host = re.sub(r"^http://", "", query.get("url", [""])[0]).split("/")[0]
@@ -32,6 +58,8 @@ def page_rank(query):
 
 
 SERVICES = {
+    ("sitemap.cn.yahoo.com", "/search"): yahoo_cn,
+    ("siteexplorer.search.yahoo.com", "/advsearch"): yahoo_com,
     ("pagerank.example", "/rank"): page_rank,
 }
 

@@ -189,6 +189,19 @@ namespace LinkDust.Tests
    Assert.Contains("我的网站 mysite||1",rows);
   }
 
+  [Theory]
+  [InlineData("rbYahooCN","YahooCN")]
+  [InlineData("rbYahooCOM","YahooCOM")]
+  public void SearchModeReportsThePagesTheEngineFinds(string button,string engine)
+  {
+   Form1 f = new Form1();
+   ((RadioButton)Get(f,button)).Checked = true;
+   string[] rows = RunJob(f,"mysite.example",engine);
+   Assert.Contains("http://blog.example/|正常|小明的博客|3|http://mysite.example|我的网站 mysite|页面顶部|3",rows);
+   Assert.Contains("http://news.example/|正常|每日新闻|1|http://mysite.example/tools.html|好用的网站工具|页面中部|2",rows);
+   Assert.Equal(0,Call(f,"GetCount",engine+"Backlink","nobody.example"));
+  }
+
   [Fact]
   public void GetHtmlTextReadsEachPageInItsDeclaredCharset()
   {
