@@ -72,10 +72,8 @@ class Handler(http.server.BaseHTTPRequestHandler):
         if service:
             body = service(urllib.parse.parse_qs(url.query)).encode("utf-8")
         else:
-            file = os.path.join(PAGES, host, url.path.lstrip("/") or "index.html")
-            if url.path.endswith("/") and url.path != "/":
-                file = os.path.join(file, "index.html")
-            if ".." in url.path or not host or not os.path.isfile(file):
+            file = os.path.join(PAGES, host, url.path.lstrip("/")) + ("index.html" if url.path.endswith("/") else "")
+            if not os.path.isfile(file):
                 self.send_error(404)
                 return
             with open(file, "rb") as f:
