@@ -123,7 +123,7 @@ namespace LinkDust.Tests
   {
    Form1 f = new Form1();
    f.Show();
-   Assert.NotNull(f.Icon);
+   Assert.Equal(16,f.Icon.Width);
    Assert.False(((TextBox)Get(f,"tbUserUrls")).Enabled);
    ((RadioButton)Get(f,"rbUser")).PerformClick();
    Assert.True(((TextBox)Get(f,"tbUserUrls")).Enabled);
