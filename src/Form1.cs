@@ -410,7 +410,7 @@ namespace LinkDust
    
    al = new ArrayList();
    ht = new Hashtable();
-   alBacklink = new ArrayList();
+   alBacklink = ArrayList.Synchronized(new ArrayList());
 
    // 资源初始化
    lbState.Text = "正在准备查询资料收集...";

@@ -179,6 +179,8 @@ namespace LinkDust.Tests
    ((RadioButton)Get(f,"rbUser")).Checked = true;
    ((TextBox)Get(f,"tbUserUrls")).Text = "blog.example\r\nhttp://news.example/\r\nhttp://down.example/\r\nhttp://other.example/";
    string[] rows = RunJob(f,"mysite.example","用户输入地址");
+   // The ten workers add their rows to one list at the same time.
+   Assert.True(((ArrayList)Get(f,"alBacklink")).IsSynchronized);
    Assert.Contains("http://blog.example|正常|小明的博客|3|http://mysite.example|我的网站 mysite|页面顶部|3",rows);
    Assert.Contains("http://blog.example|正常|小明的博客|3|http://mysite.example/about.html|[[图片]]|页面尾部|3",rows);
    Assert.Contains("http://news.example/|正常|每日新闻|1|http://mysite.example/tools.html|好用的网站工具|页面中部|2",rows);
