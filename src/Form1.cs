@@ -360,7 +360,7 @@ namespace LinkDust
    // 检查输入数据是否有效
    if(url.Equals("")||url.Equals("http://"))
    {
-    MessageBox.Show("错误：需要查询的网址不能为空!");
+    Invoke(new MethodInvoker(delegate { MessageBox.Show("错误：需要查询的网址不能为空!"); }));
     return;
    }
    // 去除链接中不正常的内容
@@ -368,7 +368,7 @@ namespace LinkDust
    if(url.IndexOf("http://")==-1) 
    { 
     goodUrl = "http://" + url;
-    tbUrl.Text = goodUrl;
+    Invoke(new MethodInvoker(delegate { tbUrl.Text = goodUrl; }));
    } 
    else
    {
@@ -391,7 +391,7 @@ namespace LinkDust
    {
     if(st.Equals(""))
     {
-     MessageBox.Show("请选择搜索引擎!");
+     Invoke(new MethodInvoker(delegate { MessageBox.Show("请选择搜索引擎!"); }));
      return;
     }
    }
@@ -399,21 +399,24 @@ namespace LinkDust
    {
     if(rbUser.Checked && userUrls.Equals(""))
     {
-     MessageBox.Show("查询的反向链接网址!");
+     Invoke(new MethodInvoker(delegate { MessageBox.Show("查询的反向链接网址!"); }));
      return;
     }
    }
 
-   btnStart.Enabled = false;
-   tbKeywords.Enabled = false;
-   tbUrl.Enabled = false;
+   Invoke(new MethodInvoker(delegate
+   {
+    btnStart.Enabled = false;
+    tbKeywords.Enabled = false;
+    tbUrl.Enabled = false;
+   }));
    
    al = new ArrayList();
    ht = new Hashtable();
    alBacklink = ArrayList.Synchronized(new ArrayList());
 
    // 资源初始化
-   lbState.Text = "正在准备查询资料收集...";
+   Invoke(new MethodInvoker(delegate { lbState.Text = "正在准备查询资料收集..."; }));
    int count;
    if(rbSearch.Checked)
    {
@@ -448,7 +451,7 @@ namespace LinkDust
    }
 
    // 启动进度条
-   progressBar1.Value = 0;
+   Invoke(new MethodInvoker(delegate { progressBar1.Value = 0; }));
    alThreads = new ArrayList();
 
    // 创建线程，允许最大线程数
@@ -466,13 +469,13 @@ namespace LinkDust
    {
     if(intOldCount == 0)
     {
-     progressBar1.Value = 100;
+     Invoke(new MethodInvoker(delegate { progressBar1.Value = 100; }));
     }
     else
     {
      // Progress is the share of queued pages already taken by workers. For example, 40 queued with
      // 30 left gives 25. An empty queue shows 100 directly, which avoids dividing by zero.
-     progressBar1.Value = (intOldCount-al.Count)*100/intOldCount;
+     Invoke(new MethodInvoker(delegate { progressBar1.Value = (intOldCount-al.Count)*100/intOldCount; }));
     }
     bool result = false;
     // The loop ends only when all ten workers have exited, which happens once each finds the queue
@@ -492,7 +495,7 @@ namespace LinkDust
    }
 
    // 生成报表
-   lbState.Text = "准备生成报表...";
+   Invoke(new MethodInvoker(delegate { lbState.Text = "准备生成报表..."; }));
    DateTime start = System.DateTime.Now;
    string strDatetime = start.ToString("yyyy-MM-dd HH_mm_ss");
 
@@ -643,17 +646,20 @@ namespace LinkDust
    try
    {
     OpenUrl(path);
-    lbState.Text = "打开报表成功，任务完成!";
+    Invoke(new MethodInvoker(delegate { lbState.Text = "打开报表成功，任务完成!"; }));
    }
    catch
    {
-    lbState.Text = "打开报表失败!";
+    Invoke(new MethodInvoker(delegate { lbState.Text = "打开报表失败!"; }));
    }
    
 
-   btnStart.Enabled = true;
-   tbKeywords.Enabled = true;
-   tbUrl.Enabled = true;
+   Invoke(new MethodInvoker(delegate
+   {
+    btnStart.Enabled = true;
+    tbKeywords.Enabled = true;
+    tbUrl.Enabled = true;
+   }));
   }
   
   
@@ -755,7 +761,7 @@ namespace LinkDust
 
    string myUrl = GetDomainFromUrl(tbUrl.Text);
    
-   lbState.Text = "正在访问网页：" + url;
+   Invoke(new MethodInvoker(delegate { lbState.Text = "正在访问网页：" + url; }));
    
    Backlink bl = new Backlink();
    bl.url = url;
@@ -770,7 +776,7 @@ namespace LinkDust
    }
    bl.state = true;
    
-   lbState.Text = "正在分析网页：" + url;
+   Invoke(new MethodInvoker(delegate { lbState.Text = "正在分析网页：" + url; }));
    
    
    // 小写
@@ -1155,7 +1161,7 @@ namespace LinkDust
     }
     for(int i=0;i<=pageCount;i++)
     {
-     lbState.Text = "正在查询 Yahoo.cn 第 "+(i+1)+" 页";
+     Invoke(new MethodInvoker(delegate { lbState.Text = "正在查询 Yahoo.cn 第 "+(i+1)+" 页"; }));
      string url2 = "http://sitemap.cn.yahoo.com/search?p=http%3A%2F%2F"+url+"&bwm=i&bwmo=d&bwmf=s&b="+(1+i*50);
      if(GetHtmlText(url2,ref source,"utf-8",""))
      {
@@ -1205,7 +1211,7 @@ namespace LinkDust
     
     for(int i=0;i<=pageCount;i++)
     {
-     lbState.Text = "正在查询 Yahoo.com 第 "+(i+1)+" 页";     
+     Invoke(new MethodInvoker(delegate { lbState.Text = "正在查询 Yahoo.com 第 "+(i+1)+" 页"; }));
      string url2 = "http://siteexplorer.search.yahoo.com/advsearch?p=http%3A%2F%2F"+url+"&bwmf=u&bwm=i&bwmo=d&b="+(1+i*100);
      if(GetHtmlText(url2,ref source,"utf-8",""))
      {

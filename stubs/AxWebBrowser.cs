@@ -36,11 +36,11 @@ namespace AxSHDocVw
   }
 
   /// <summary>
-  /// 显示访问的地址
+  /// 显示访问的地址（如同 ActiveX 控件的调用，在控件所在的线程上执行）
   /// </summary>
   public void Navigate(string URL,ref object Flags,ref object TargetFrameName,ref object PostData,ref object Headers)
   {
-   Text = URL;
+   Invoke(new MethodInvoker(delegate { Text = URL; }));
   }
  }
 }

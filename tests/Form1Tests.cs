@@ -54,6 +54,12 @@ namespace LinkDust.Tests
 
  public class Form1Tests : IClassFixture<StubWeb>
  {
+  public Form1Tests()
+  {
+   // Under Mono a control written from another thread corrupts memory now and then; this makes every such write throw.
+   Control.CheckForIllegalCrossThreadCalls = true;
+  }
+
   static object Get(Form1 f,string name)
   {
    return typeof(Form1).GetField(name,BindingFlags.NonPublic|BindingFlags.Instance).GetValue(f);
@@ -79,12 +85,17 @@ namespace LinkDust.Tests
   /// </summary>
   static string[] RunJob(Form1 f,string site,string engine)
   {
+   // Only the report of this run is read.
+   if(Directory.Exists("report"))
+   {
+    Directory.Delete("report",true);
+   }
    f.Show();
    ((TextBox)Get(f,"tbUrl")).Text = site;
    ((Button)Get(f,"btnStart")).PerformClick();
    Assert.True(WaitFor(delegate { return !((Thread)Get(f,"tBacklink")).IsAlive; }));
    f.Close();
-   string[] reports = Directory.GetFiles(Path.Combine(Directory.GetCurrentDirectory(),"report"),"* - "+site+" - "+engine+".html");
+   string[] reports = Directory.GetFiles("report","* - "+site+" - "+engine+".html");
    Array.Sort(reports);
    string report = File.ReadAllText(reports[reports.Length-1],Encoding.GetEncoding("gb2312"));
    ArrayList rows = new ArrayList();
@@ -105,16 +116,28 @@ namespace LinkDust.Tests
   /// </summary>
   static string Message(Form1 f)
   {
-   ((Button)Get(f,"btnStart")).PerformClick();
-   Form box = null;
-   Assert.True(WaitFor(delegate { foreach(Form o in Application.OpenForms) { if(o!=f) box = o; } return box!=null; }));
-   string text = "";
-   foreach(FieldInfo field in box.GetType().GetFields(BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly))
+   string text = null;
+   // The box is modal on the window's thread, so a timer of that thread reads and closes it.
+   System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+   timer.Interval = 100;
+   timer.Tick += delegate
    {
-    text += field.FieldType==typeof(string)?field.GetValue(box):"";
-   }
-   box.Invoke(new MethodInvoker(box.Close));
+    Form box = null;
+    foreach(Form o in Application.OpenForms) { if(o!=f) box = o; }
+    if(box!=null)
+    {
+     text = "";
+     foreach(FieldInfo field in box.GetType().GetFields(BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly))
+     {
+      text += field.FieldType==typeof(string)?field.GetValue(box):"";
+     }
+     box.Close();
+    }
+   };
+   timer.Start();
+   ((Button)Get(f,"btnStart")).PerformClick();
    Assert.True(WaitFor(delegate { return !((Thread)Get(f,"tBacklink")).IsAlive; }));
+   timer.Stop();
    return text;
   }
 
@@ -142,6 +165,8 @@ namespace LinkDust.Tests
    f.Show();
    Control advert = (Control)Get(f,"axWebBrowser1");
    Assert.True(WaitFor(delegate { return advert.Text.StartsWith("http://www.evteno.example/get_ads.php?from=linkdust&u="); }),advert.Text);
+   // The advert is fetched again every minute.
+   Assert.True(((Thread)Get(f,"tUpdate")).IsAlive);
    f.Close();
   }
 
