@@ -95,9 +95,7 @@ namespace LinkDust.Tests
    ((Button)Get(f,"btnStart")).PerformClick();
    Assert.True(WaitFor(delegate { return !((Thread)Get(f,"tBacklink")).IsAlive; }));
    f.Close();
-   string[] reports = Directory.GetFiles("report","* - "+site+" - "+engine+".html");
-   Array.Sort(reports);
-   string report = File.ReadAllText(reports[reports.Length-1],Encoding.GetEncoding("gb2312"));
+   string report = File.ReadAllText(Assert.Single(Directory.GetFiles("report","* - "+site+" - "+engine+".html")),Encoding.GetEncoding("gb2312"));
    ArrayList rows = new ArrayList();
    foreach(Match row in Regex.Matches(report,"<tr>(.*?)</tr>"))
    {
