@@ -831,10 +831,10 @@ namespace LinkDust
      }
      
      // IndexOf searching from intstart never returns less than intstart, so this test is true only
-     // when no " >" follows this "<a" at all.
+     // when no " >" follows this "<a" at all. The scan then goes on past this "<a".
      if(intstart>source.IndexOf(" >",intstart))
      {
-      intend = intstart;
+      intend = intstart+2;
      }
      else
      {

@@ -200,7 +200,8 @@ namespace LinkDust.Tests
    Form1 f = new Form1();
    ((TextBox)Get(f,"tbKeywords")).Text = "工具";
    ((RadioButton)Get(f,"rbUser")).Checked = true;
-   ((TextBox)Get(f,"tbUserUrls")).Text = "blog.example\r\nhttp://news.example/\r\nhttp://down.example/\r\nhttp://other.example/";
+   // draft.example's last link has no closing ">": the job must still end.
+   ((TextBox)Get(f,"tbUserUrls")).Text = "blog.example\r\nhttp://news.example/\r\nhttp://down.example/\r\nhttp://other.example/\r\nhttp://draft.example/";
    string[] rows = RunJob(f,"mysite.example","用户输入地址");
    // The ten workers add their rows to one list at the same time.
    Assert.True(((ArrayList)Get(f,"alBacklink")).IsSynchronized);
