@@ -433,12 +433,12 @@ namespace LinkDust
     {
      try
      {
+      if(strs[i].Trim().IndexOf("http://")==-1)
+      {
+       strs[i] = "http://"+strs[i];
+      }
       if(!ht.ContainsKey(strs[i].Trim()))
       {
-       if(strs[i].Trim().IndexOf("http://")==-1)
-       {
-        strs[i] = "http://"+strs[i];
-       }
        al.Add(strs[i].Trim());
        ht.Add(strs[i].Trim(),strs[i].Trim());
       }
@@ -542,7 +542,7 @@ namespace LinkDust
      sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref("http://"+cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+count3+"</td></tr>");
     }
    }
-   sb.Append("<table>");
+   sb.Append("</table>");
 
    sb.Append("<br /><span>PR 统计信息</span><br />");
    sb.Append("<table sortable=true class=\"lt\" border=1 ><thead><tr sortLine=true><td sortType=\"float\" width=\"420px\">PR</td><td sortType=\"float\" width=\"100px\">数量</td></tr></thead>");
@@ -562,7 +562,7 @@ namespace LinkDust
     }
     sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</td><td width=\"100px\">"+count3+"</td></tr>");
    }
-   sb.Append("<table>");
+   sb.Append("</table>");
 
    sb.Append("<br /><span>链回网址 统计信息</span><br />");
    sb.Append("<table sortable=true class=\"lt\" border=1 ><thead><tr sortLine=true><td width=\"420px\">链回网址</td><td sortType=\"float\" width=\"100px\">数量</td></tr></thead>");
@@ -585,7 +585,7 @@ namespace LinkDust
      sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref(cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+count3+"</td></tr>");
     }
    }
-   sb.Append("<table>");
+   sb.Append("</table>");
    
    sb.Append("<br /><span>锚文本 统计信息</span><br />");
    sb.Append("<table sortable=true class=\"lt\" border=1 ><thead><tr sortLine=true><td width=\"420px\">锚文字</td><td width=\"220px\">含有关键字</td><td sortType=\"float\" width=\"100px\">数量</td></tr></thead>");
@@ -631,7 +631,7 @@ namespace LinkDust
      sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</a></td><td width=\"220px\">"+System.Web.HttpUtility.HtmlEncode(hasKeyword)+"</td><td width=\"100px\">"+count3+"</td></tr>");
     }
    }
-   sb.Append("<table>");
+   sb.Append("</table>");
 
    sb.Append("<script language=\"javascript\">\r\nvar tmptables = document.all.tags(\"table\");  \r\nfor (var i=0;i<tmptables.length;i++)  \r\nif (tmptables[i].sortable)  \r\nattachTable(tmptables[i])  \r\nvar sortLine,sortCol;  \r\n \r\nfunction tableToArray(tmptable)  \r\n{  \r\nvar result = new Array();  \r\nif (tmptable.tHead == null)  \r\n{  \r\nfor (var i=tmptable.firstChild.children.length-1;i>sortLine;i--)  \r\n{  \r\nvar tmptr = tmptable.firstChild.children[i];  \r\nresult[result.length] = tmptr.cloneNode(true);  \r\n}  \r\n}  \r\nelse  \r\n{  \r\nfor (var i=tmptable.children[1].children.length-1;i>-1;i--)  \r\n{  \r\nvar tmptr =tmptable.children[1].children[i];   \r\nresult[result.length] = tmptr.cloneNode(true);  \r\n}  \r\n}  \r\nreturn result;  \r\n}  \r\n \r\nfunction sortArrayFloat(arg1,arg2)   \r\n{  \r\nif (parseInt(arg1.children[sortCol].innerText) > parseFloat(arg2.children[sortCol].innerText)) return 1  \r\nelse \r\n\t  return -1  \r\n}  \r\nfunction sortArrayString(arg1,arg2)   \r\n{  \r\nif (arg1.children[sortCol].innerText > arg2.children[sortCol].innerText) return 1  \r\nelse return -1  \r\n}  \r\n \r\nfunction arrayToTable(ar,tmptable)  \r\n{  \r\nif (tmptable.tHead == null)  \r\ntmptbody = tmptable.firstChild;  \r\nelse  \r\ntmptbody = tmptable.children[1];  \r\n \r\nfor (var i=0;i<ar.length;i++)  \r\n{  \r\ntmptbody.deleteRow(ar[i].rowIndex);  \r\n}  \r\nvar tmptbody;  \r\nfor (var i=0;i<ar.length;i++)  \r\n{  \r\ntmptbody.insertBefore(ar[i]);  \r\n}  \r\n}  \r\n \r\nfunction sortTable()  \r\n{  \r\n \r\nvar elm = event.srcElement;  \r\nvar tmptr = elm.parentNode;  \r\ntmptable = tmptr.parentNode.parentNode;  \r\n \r\nfor (var i=0;i<tmptr.children.length; i++)  \r\n{  \r\nif (tmptr.children[i] == elm )  \r\nbreak  \r\n}  \r\nsortCol = i;  \r\nsortLine = tmptable.sortLine;  \r\nvar ar = tableToArray(tmptable);  \r\nif (elm.sortType == \"float\")  \r\nar.sort(sortArrayFloat);  \r\nelse  \r\nar.sort(sortArrayString);  \r\n \r\nif (elm.reverse == true)  \r\n{  \r\nelm.reverse = false;  \r\nar.reverse();  \r\n}  \r\nelse  \r\n{  \r\nelm.reverse = true;  \r\n}  \r\narrayToTable(ar,tmptable);  \r\n}  \r\n \r\nfunction attachTable(tmptable)  \r\n  \r\n{  \r\nvar line = 0;  \r\nfor (var i=0;i<tmptable.firstChild.children.length ; i++)  \r\nif (tmptable.firstChild.children[i].sortLine)  \r\nline = i ;  \r\nvar tds = tmptable.firstChild.children[line].children;  \r\nfor (var i=0;i<tds.length;i++)  \r\n{  \r\ntds[i].attachEvent(\"onclick\",sortTable);  \r\ntds[i].style.cursor=\"hand\";  \r\ntds[i].style.fontWeight=\"bold\"  \r\n}  \r\ntmptable.sortLine=line;  \r\n} </script>\r\n</body>\r\n</html>");
 
@@ -1567,13 +1567,14 @@ namespace LinkDust
    // The encode argument is matched case-insensitively. Anything other than ASCII or UTF-8 falls
    // back to the system default encoding, including "gb2312".
    encode = encode.ToUpper();
+   HttpWebResponse objResponse = null;
    try
    {
     HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create (url); 
     objRequest.UserAgent = "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1; SV1; Maxthon; .NET CLR 1.1.4322)";
     objRequest.Referer = referer;
     
-    HttpWebResponse objResponse =(HttpWebResponse) objRequest.GetResponse ();
+    objResponse =(HttpWebResponse) objRequest.GetResponse ();
     Stream objStream = objResponse.GetResponseStream ();
     StreamReader objStreamReader;
     if(encode.Equals("ASCII"))
@@ -1594,6 +1595,11 @@ namespace LinkDust
    }
    catch
    {
+    // A response whose reading failed is closed too, so its connection is not kept.
+    if(objResponse!=null)
+    {
+     objResponse.Close();
+    }
     return false;
    }
    return true;
@@ -1604,6 +1610,7 @@ namespace LinkDust
   /// </summary>
   public bool GetHtmlText(String url,ref string source)
   {
+   HttpWebResponse objResponse = null;
    try
    {
     HttpWebRequest objRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -1611,7 +1618,7 @@ namespace LinkDust
     objRequest.Timeout = 240000;
     objRequest.AllowAutoRedirect = true;
 
-    HttpWebResponse objResponse = (HttpWebResponse)objRequest.GetResponse();
+    objResponse = (HttpWebResponse)objRequest.GetResponse();
     Stream objStream = objResponse.GetResponseStream ();
     // The page is first read as gb2312. If its head declares gb2312, this first read is kept.
     // Otherwise the page is fetched a second time with the declared encoding.
@@ -1678,6 +1685,11 @@ namespace LinkDust
    }
    catch(Exception)
    {
+    // A response whose reading failed is closed too, so its connection is not kept.
+    if(objResponse!=null)
+    {
+     objResponse.Close();
+    }
     return false;
    }
    return true;
