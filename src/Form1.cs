@@ -812,12 +812,12 @@ namespace LinkDust
    bl.outLinkCount = GetOutLinkCount(source,domain);
    bl.PR = GetPR(url);
 
-   int lenth = source.Length;
+   int length = source.Length;
    int intstart = 0;
    int intend = 0;
    while(true)
    {
-    string intr = "";
+    string href = "";
     intstart = source.IndexOf("<a",intend);
     if(intstart==-1)
     {
@@ -825,7 +825,7 @@ namespace LinkDust
     }
     else
     {
-     if(!GetStringInTwoKeyword(source,ref intr,"href="," ",intstart,ref intend))
+     if(!GetStringInTwoKeyword(source,ref href,"href="," ",intstart,ref intend))
      {
       break;
      }
@@ -840,15 +840,15 @@ namespace LinkDust
      {
       intstart = intend;
       // 过滤引号
-      intr = Regex.Replace(intr,"'|\"","");
+      href = Regex.Replace(href,"'|\"","");
       // A link counts only when it is absolute, points away from the page's own domain, and
       // contains the domain being checked. It then becomes its own row, carrying the page-level
       // fields copied from bl.
-      if(intr.IndexOf("http://")!=-1)
+      if(href.IndexOf("http://")!=-1)
       {
-       if(intr.IndexOf(domain)==-1)
+       if(href.IndexOf(domain)==-1)
        {
-        if(intr.IndexOf(myUrl)!=-1)
+        if(href.IndexOf(myUrl)!=-1)
         {
          // 获取当前反向链接对象属性
          Backlink t = new Backlink(); 
@@ -859,13 +859,13 @@ namespace LinkDust
          t.outLinkCount = bl.outLinkCount;
          
          // 对反向链接属性重新设定
-         t.backUrl = GetCleanUrl(intr);
+         t.backUrl = GetCleanUrl(href);
 
          #region 获取锚文字位置
          // Position is the fraction of the body text that comes before the end of the href value.
          // For example, 450 of 1000 characters gives 0.45, which counts as the middle. Up to 0.3
          // is the top, and above 0.6 is the bottom.
-         float position = (float)intstart/lenth;
+         float position = (float)intstart/length;
          if(position<=0.3)
          {
           t.backPosition = "页面顶部";
@@ -883,24 +883,24 @@ namespace LinkDust
          {
           break;
          }
-         string title2 = "";
-         if(!GetStringInTwoKeyword(source,ref title2,">","</a >",intstart,ref intend))
+         string anchorText = "";
+         if(!GetStringInTwoKeyword(source,ref anchorText,">","</a >",intstart,ref intend))
          {
           break;
          }
          // Images are marked before tags are stripped, so an image-only anchor still shows up as
          // text.
-         title2 = title2.Replace("<img","[[图片]]<img");
-         title2 = Regex.Replace(title2,"\r|\n|\t","");
-         title2 = Regex.Replace(title2,"<.*?>","");
+         anchorText = anchorText.Replace("<img","[[图片]]<img");
+         anchorText = Regex.Replace(anchorText,"\r|\n|\t","");
+         anchorText = Regex.Replace(anchorText,"<.*?>","");
 	       
          // Anything up to the last stray ">" left after tag stripping is discarded.
-         int last = title2.LastIndexOf(">");
+         int last = anchorText.LastIndexOf(">");
          if(last!=-1)
          {
-          title2 = title2.Substring(last+1,title2.Length-last-1);
+          anchorText = anchorText.Substring(last+1,anchorText.Length-last-1);
          }
-         t.backTitle = title2;
+         t.backTitle = anchorText;
          #endregion
          
          intstart = intend;
@@ -992,27 +992,27 @@ namespace LinkDust
   /// <summary>
   /// 获取源代码中的导出链接数量信息
   /// </summary>
-  private int GetOutLinkCount(string source,string domain_backlink)
+  private int GetOutLinkCount(string source,string domain)
   {
-   int index2 = 0;
+   int index = 0;
    int intend = 0;
    int num = 0;
    while(true)
    {
-    string intr = "";
-    if(!GetStringInTwoKeyword(source,ref intr,"href="," ",index2,ref intend))
+    string href = "";
+    if(!GetStringInTwoKeyword(source,ref href,"href="," ",index,ref intend))
     {
      break;
     }
-    index2 = intend;
+    index = intend;
     // 去除引号
-    intr = Regex.Replace(intr,"'|\"","");
+    href = Regex.Replace(href,"'|\"","");
     // 开头存在http://
-    if(intr.IndexOf("http://")!=-1)
+    if(href.IndexOf("http://")!=-1)
     {
      // An outgoing link is any absolute http href whose text does not contain the page's own
      // domain.
-     if(intr.IndexOf(domain_backlink)==-1)
+     if(href.IndexOf(domain)==-1)
      {
       num = num + 1;
      }
