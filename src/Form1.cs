@@ -496,8 +496,7 @@ namespace LinkDust
 
    // 生成报表
    Invoke(new MethodInvoker(delegate { lbState.Text = "准备生成报表..."; }));
-   DateTime start = System.DateTime.Now;
-   string strDatetime = start.ToString("yyyy-MM-dd HH_mm_ss");
+   string strDatetime = DateTime.Now.ToString("yyyy-MM-dd HH_mm_ss");
 
    StringBuilder sb = new StringBuilder();
    sb.Append("<!DOCTYPE html PUBLIC \"-//W3C//DTD XHTML 1.0 Transitional//EN\" \"http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd\"> <html><head><meta http-equiv=\"Content-Type\" content=\"text/html;charset=GB2312\" /><title>"+strDatetime+" - "+goodUrl+" - "+st+" - 反向链接报告</title><style type=\"text/css\">body{font-family:Tahoma,宋体;text-align:center;font-size:12px;color:#333;}a{color:#333;text-decoration:none;} a:hover{color:#000;text-decoration:underline;}#header{margin:10px auto;font-size:18px;font-weight:bold;color:#000066;}#link{text-align:left;font-size:12px;}.lt{color:#000033;overflow:hidden;text-align:center;}table{word-break:break-all;border-collapse:collapse;border:solid #ccc;border-width:1px 0 0 1px;} table th,table td {border:solid #999;border-width:0 1px 1px 0;padding:2px;}tfoot td {text-align:center;}</style></head><body><div id=\"header\">〖"+goodUrl+"〗 的反向链接报告</div><div id=\"link\"><span>反向链接列表 - </span> - <font color=\"#0000FF\">小提示：点击表格头部可以为列排序。</font><br /><br /><table sortable=true class=\"lt\" border=1 > <thead> <tr sortLine=true> <td width=\"200px\">网址</td><td width=\"35px\">访问状态</td><td width=\"250px\">标题</td><td sortType=\"float\" width=\"20px\">PR</td><td width=\"200px\">反向链接指向地址</td><td width=\"120px\">锚文字</td><td width=\"70px\">锚文字位置</td><td sortType=\"float\" width=\"50px\">导出链接个数</td></tr></thead><tbody>");
@@ -526,7 +525,7 @@ namespace LinkDust
    while(alDomain.Count>0)
    {
     string cur = Convert.ToString(alDomain[0]);
-    int count3 = 1;
+    int curCount = 1;
     alDomain.RemoveAt(0);
     for(int i=0;i<alDomain.Count;i++)
     {
@@ -534,12 +533,12 @@ namespace LinkDust
      {
       alDomain.RemoveAt(i);
       i--;
-      count3++;
+      curCount++;
      }
     }
     if(!cur.Equals(""))
     {
-     sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref("http://"+cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+count3+"</td></tr>");
+     sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref("http://"+cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+curCount+"</td></tr>");
     }
    }
    sb.Append("</table>");
@@ -549,7 +548,7 @@ namespace LinkDust
    while(alPr.Count>0)
    {
     string cur = Convert.ToString(alPr[0]);
-    int count3 = 1;
+    int curCount = 1;
     alPr.RemoveAt(0);
     for(int i=0;i<alPr.Count;i++)
     {
@@ -557,10 +556,10 @@ namespace LinkDust
      {
       alPr.RemoveAt(i);
       i--;
-      count3++;
+      curCount++;
      }
     }
-    sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</td><td width=\"100px\">"+count3+"</td></tr>");
+    sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</td><td width=\"100px\">"+curCount+"</td></tr>");
    }
    sb.Append("</table>");
 
@@ -569,7 +568,7 @@ namespace LinkDust
    while(alUrl.Count>0)
    {
     string cur = Convert.ToString(alUrl[0]);
-    int count3 = 1;
+    int curCount = 1;
     alUrl.RemoveAt(0);
     for(int i=0;i<alUrl.Count;i++)
     {
@@ -577,42 +576,42 @@ namespace LinkDust
      {
       alUrl.RemoveAt(i);
       i--;
-      count3++;
+      curCount++;
      }
     }
     if(!cur.Equals(""))
     {
-     sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref(cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+count3+"</td></tr>");
+     sb.Append("<tr><td width=\"420px\"><a href=\""+HtmlHref(cur)+"\" target=_blank>"+HtmlText(cur)+"</a></td><td width=\"100px\">"+curCount+"</td></tr>");
     }
    }
    sb.Append("</table>");
    
    sb.Append("<br /><span>锚文本 统计信息</span><br />");
    sb.Append("<table sortable=true class=\"lt\" border=1 ><thead><tr sortLine=true><td width=\"420px\">锚文字</td><td width=\"220px\">含有关键字</td><td sortType=\"float\" width=\"100px\">数量</td></tr></thead>");
-   string[] arr = tbKeywords.Text.Trim().Split('|');
+   string[] keywords = tbKeywords.Text.Trim().Split('|');
    while(alBacklinkText.Count>0)
    {
     string hasKeyword = "";
     string cur = Convert.ToString(alBacklinkText[0]);
-    int count3 = 1;
+    int curCount = 1;
     alBacklinkText.RemoveAt(0);
     // 处理含有关键字
-    for(int j=0;j<arr.Length;j++)
+    for(int j=0;j<keywords.Length;j++)
     {
-     string arrTemp = arr[j].Trim();
-     if(!arrTemp.Equals(""))
+     string keyword = keywords[j].Trim();
+     if(!keyword.Equals(""))
      {
       // The keyword is lowercased because cur holds anchor text that was lowercased while the page
       // was parsed.
-      if(cur.IndexOf(arrTemp.ToLower())!=-1)
+      if(cur.IndexOf(keyword.ToLower())!=-1)
       {
        if(hasKeyword.Equals(""))
        {
-        hasKeyword = arrTemp;
+        hasKeyword = keyword;
        }
        else
        {
-        hasKeyword = hasKeyword + ","+arrTemp;
+        hasKeyword = hasKeyword + ","+keyword;
        }
       }
      }
@@ -623,12 +622,12 @@ namespace LinkDust
      {
       alBacklinkText.RemoveAt(i);
       i--;
-      count3++;
+      curCount++;
      }
     }
     if(!cur.Equals(""))
     {
-     sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</a></td><td width=\"220px\">"+System.Web.HttpUtility.HtmlEncode(hasKeyword)+"</td><td width=\"100px\">"+count3+"</td></tr>");
+     sb.Append("<tr><td width=\"420px\">"+HtmlText(cur)+"</a></td><td width=\"220px\">"+System.Web.HttpUtility.HtmlEncode(hasKeyword)+"</td><td width=\"100px\">"+curCount+"</td></tr>");
     }
    }
    sb.Append("</table>");
