@@ -339,10 +339,9 @@ namespace LinkDust
     string url = "http://www.evteno.example/get_ads.php?from=linkdust&u="+i;
     if(GetHtmlText(url,ref source,"gb2312",""))
     {
-     object empty0 = 0;
-     string emptyG = "";
-     object empty = emptyG;
-     axWebBrowser1.Navigate(url,ref empty0,ref empty,ref empty,ref empty);
+     object flags = 0;
+     object empty = "";
+     axWebBrowser1.Navigate(url,ref flags,ref empty,ref empty,ref empty);
     }
     Thread.Sleep(60000);
    }
@@ -954,9 +953,9 @@ namespace LinkDust
    
    string result = "";
    url = url.Replace("http://","");
-   int index0 = url.Replace("\\","/").LastIndexOf('/');
+   int index = url.Replace("\\","/").LastIndexOf('/');
 
-   if(index0==url.Length-1)
+   if(index==url.Length-1)
    {
     result = url.Substring(0,url.Length-1);
    }
@@ -1161,8 +1160,8 @@ namespace LinkDust
     for(int i=0;i<=pageCount;i++)
     {
      Invoke(new MethodInvoker(delegate { lbState.Text = "正在查询 Yahoo.cn 第 "+(i+1)+" 页"; }));
-     string url2 = "http://sitemap.cn.yahoo.com/search?p=http%3A%2F%2F"+url+"&bwm=i&bwmo=d&bwmf=s&b="+(1+i*50);
-     if(GetHtmlText(url2,ref source,"utf-8",""))
+     string searchUrl = "http://sitemap.cn.yahoo.com/search?p=http%3A%2F%2F"+url+"&bwm=i&bwmo=d&bwmf=s&b="+(1+i*50);
+     if(GetHtmlText(searchUrl,ref source,"utf-8",""))
      {
       if(!GetStringInTwoKeyword(source,ref source,"<ul id=\"siteList\">","</ul>",0))
       {
@@ -1211,8 +1210,8 @@ namespace LinkDust
     for(int i=0;i<=pageCount;i++)
     {
      Invoke(new MethodInvoker(delegate { lbState.Text = "正在查询 Yahoo.com 第 "+(i+1)+" 页"; }));
-     string url2 = "http://siteexplorer.search.yahoo.com/advsearch?p=http%3A%2F%2F"+url+"&bwmf=u&bwm=i&bwmo=d&b="+(1+i*100);
-     if(GetHtmlText(url2,ref source,"utf-8",""))
+     string searchUrl = "http://siteexplorer.search.yahoo.com/advsearch?p=http%3A%2F%2F"+url+"&bwmf=u&bwm=i&bwmo=d&b="+(1+i*100);
+     if(GetHtmlText(searchUrl,ref source,"utf-8",""))
      {
       if(!GetStringInTwoKeyword(source,ref source,"<ol","</ol>",0))
       {
@@ -1623,41 +1622,41 @@ namespace LinkDust
     // Otherwise the page is fetched a second time with the declared encoding.
     StreamReader objStreamReader = new StreamReader(objStream,System.Text.Encoding.GetEncoding("gb2312"));
     source = objStreamReader.ReadToEnd ();
-    string source2 = source;
+    string head = "";
     // 销毁
     objStream.Close();
     
     // 根据encode进行编码操作
-    if(!GetStringInTwoKeyword(source2.ToLower(),ref source2,"<head","</head>",0))
+    if(!GetStringInTwoKeyword(source.ToLower(),ref head,"<head","</head>",0))
     {
      return false;
     }
     string encode = "";
-    int pos1 = source2.IndexOf("charset=");
+    int pos1 = head.IndexOf("charset=");
     if(pos1==-1)
     {
      encode = "DEFAULT";
     }
     if(!encode.Equals("DEFAULT"))
     {
-     int pos2 = source2.IndexOf(">",pos1);
+     int pos2 = head.IndexOf(">",pos1);
      // The offset 8 skips the text "charset=". Quotes, spaces and slashes are then stripped up to
      // the next ">".
-     string encode2 = source2.Substring(pos1+8,pos2-pos1-8).Replace(" ","").Replace("\"","").Replace("/","").Replace("\\","");
-     if(encode2.IndexOf("gb2312")==-1)
+     string charset = head.Substring(pos1+8,pos2-pos1-8).Replace(" ","").Replace("\"","").Replace("/","").Replace("\\","");
+     if(charset.IndexOf("gb2312")==-1)
      {
-      if(encode2.IndexOf("utf-8")!=-1)
+      if(charset.IndexOf("utf-8")!=-1)
       {
        encode = "utf-8";
       }
-      else if(encode2.IndexOf("gbk")!=-1)
+      else if(charset.IndexOf("gbk")!=-1)
       {
        // A declared gbk charset is read as gb18030.
        encode = "gb18030";
       }
       else
       {
-       encode = encode2;
+       encode = charset;
       }
      }
      else
