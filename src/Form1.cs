@@ -1393,7 +1393,7 @@ namespace LinkDust
    }
    if(search.Equals("YahooCNBacklink"))
    {
-    string url = "http://sitemap.cn.yahoo.com/search?&bwm=i&bwmo=d&bwmf=s&p=http%3A%2F%2F"+domain+"";
+    string url = "http://sitemap.cn.yahoo.com/search?&bwm=i&bwmo=d&bwmf=s&p=http%3A%2F%2F"+domain;
     if(!GetHtmlText(url,ref source,"utf-8",""))
     {
      return -2;
@@ -1448,7 +1448,7 @@ namespace LinkDust
    if(search.Equals("SogouBacklink"))
    {
     // 当前页面不支持utf8页面 需要转换为gb2312
-    string url = "http://www.sogou.com/web?query=link%3A"+domain+"";
+    string url = "http://www.sogou.com/web?query=link%3A"+domain;
     if(!GetHtmlText(url,ref source,"gb2312",""))
     {
      return -2;
@@ -1529,7 +1529,7 @@ namespace LinkDust
    }
    if(search.Equals("LiveBacklink"))
    {
-    string url = ""+domain+"";
+    string url = domain;
     if(!GetHtmlText(url,ref source,"utf-8",""))
     {
      return -2;
