@@ -476,17 +476,17 @@ namespace LinkDust
      // 30 left gives 25. An empty queue shows 100 directly, which avoids dividing by zero.
      Invoke(new MethodInvoker(delegate { progressBar1.Value = (intOldCount-al.Count)*100/intOldCount; }));
     }
-    bool result = false;
+    bool running = false;
     // The loop ends only when all ten workers have exited, which happens once each finds the queue
     // empty.
     for(int i=0;i<alThreads.Count;i++)
     {
      if(((Thread)alThreads[i]).IsAlive)
      {
-      result = true;
+      running = true;
      }
     }
-    if(!result)
+    if(!running)
     {
      break;
     }
